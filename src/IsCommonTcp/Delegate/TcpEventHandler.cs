@@ -1,0 +1,6 @@
+using IsCommonTcp.EventArgs;
+
+namespace IsCommonTcp.Delegate
+{
+    public delegate void TcpEventHandler(TcpEventArgs args);
+}
