@@ -1,0 +1,9 @@
+namespace CHCommonTcp.Model
+{
+    /// <summary>
+    /// A file in transfer.
+    /// </summary>
+    public class FileTransInformation
+    {
+    }
+}

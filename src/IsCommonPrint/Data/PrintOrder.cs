@@ -1,0 +1,9 @@
+namespace IsCommonPrint.Data
+{
+    /// <summary>
+    /// A print order.
+    /// </summary>
+    public class PrintOrder
+    {
+    }
+}
