@@ -13,6 +13,7 @@ using System.Reflection;
 using DalneVex.TCAT.Commands;
 using DalneVex.TCAT.Commands.Headers;
 using DalneVex.TCAT.Data;
+using FileManager = IsCommonData.Const.FileManager;
 
 namespace IsCommonTcp.Commands {
     internal class FileManagerCommandHandler : TcpCommandHandlerBase {
@@ -139,7 +140,7 @@ namespace IsCommonTcp.Commands {
                 , RunType.Execution
                 , CommandDataType.OpeNotePage
                 , false);
-            header.AddUsers(this.CommandManager.Manager.GetAttendanceStudentNetCode(targets.ToArray()));
+            header.AddUsers(CommandManager.Manager.GetAttendanceStudentNetCode(targets.ToArray()));
 
             var parameters = virtualPaths.Select((path, i) => new KeyValuePair<int, string>(i, path)).ToDictionary(n => n.Key, n => n.Value);
 

@@ -279,7 +279,7 @@ namespace IsCommonTcp.Commands
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        protected override void OnCommandReceived(object sender, EventArgs e)
+        protected override void OnCommandReceived(object sender, System.EventArgs e)
         {
             base.OnCommandReceived(sender, e);
         }

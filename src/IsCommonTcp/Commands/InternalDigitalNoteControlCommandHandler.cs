@@ -6,10 +6,6 @@ using DalneVex.TCAT;
 using DalneVex.TCAT.Commands;
 using DalneVex.TCAT.Commands.Headers;
 using DalneVex.TCAT.Data;
-using DalneVex.TCAT.Extensions;
-using DalneVex.TCAT.Network;
-using CHCommonLib.TimeCounter;
-using CHCommonLib.Network;
 using IsCommonData.Model;
 
 using Newtonsoft.Json;
