@@ -27,6 +27,20 @@ namespace IsCommonTcp.ActionHandlers
             Log = log;
         }
 
+        /// <summary>
+        /// Starts the library in the program's role (RunType.Teacher or RunType.NetworkTablet):
+        /// creates the command and network managers and adds this handler to the hub.
+        /// </summary>
+        public ActionHandler(LogUtil log, RunType runType)
+            : this(log)
+        {
+            Commands.CommandManager.ManagerType = runType;
+            Managers.NetworkManager.ManagerType = (DalneVex.TCAT.Commands.CommandType)runType;
+            _ = Commands.CommandManager.Manager;
+            _ = Managers.NetworkManager.Manager;
+            ActionEventHub.Hub.AddHandler(this);
+        }
+
         #endregion
 
         #region Property
