@@ -36,6 +36,7 @@ namespace IsCommonTcp.Tests
         private readonly List<AppDomain> m_domains = new List<AppDomain>();
         private readonly List<string> m_output = new List<string>();
         private readonly string m_settings;
+        private readonly object m_workingFolder;
         private Process m_root;
 
         #endregion
@@ -50,6 +51,7 @@ namespace IsCommonTcp.Tests
             Directory.CreateDirectory(Folder);
             using (var key = Registry.CurrentUser.CreateSubKey(@"Software\IsCommon"))
             {
+                m_workingFolder = key.GetValue("WorkingFolder");
                 key.SetValue("WorkingFolder", Folder);
             }
             if (setting != null)
@@ -197,7 +199,14 @@ namespace IsCommonTcp.Tests
             m_domains.ForEach(AppDomain.Unload);
             using (var key = Registry.CurrentUser.CreateSubKey(@"Software\IsCommon"))
             {
-                key.DeleteValue("WorkingFolder");
+                if (m_workingFolder == null)
+                {
+                    key.DeleteValue("WorkingFolder");
+                }
+                else
+                {
+                    key.SetValue("WorkingFolder", m_workingFolder);
+                }
             }
             Directory.Delete(Folder, true);
         }
