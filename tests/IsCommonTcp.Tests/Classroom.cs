@@ -33,7 +33,7 @@ namespace IsCommonTcp.Tests
         /// </summary>
         public static readonly long[] Ids = { 101, 102 };
 
-        private readonly List<AppDomain> m_domains = new List<AppDomain>();
+        private readonly List<Node> m_nodes = new List<Node>();
         private readonly List<string> m_output = new List<string>();
         private readonly string m_settings;
         private readonly object m_workingFolder;
@@ -118,9 +118,9 @@ namespace IsCommonTcp.Tests
         /// </summary>
         public Node Start(RunType role, bool connect = true)
         {
-            var domain = AppDomain.CreateDomain(role.ToString() + m_domains.Count, null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
-            m_domains.Add(domain);
+            var domain = AppDomain.CreateDomain(role.ToString() + m_nodes.Count, null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
             var node = (Node)domain.CreateInstanceAndUnwrap(typeof(Node).Assembly.FullName, typeof(Node).FullName);
+            m_nodes.Add(node);
             node.Start(role, Ids);
             if (connect)
             {
@@ -190,13 +190,17 @@ namespace IsCommonTcp.Tests
             return SpinWait.SpinUntil(condition, 10000);
         }
 
+        /// <summary>
+        /// Closes the programs and stops the root. The domains stay loaded: Mono (seen on arm64)
+        /// may crash when an unload aborts a domain's waiting threads.
+        /// </summary>
         public void Dispose()
         {
+            m_nodes.ForEach(node => node.Run((n, a) => n.Handler.Close()));
             if (!m_root.HasExited)
             {
                 StopRoot();
             }
-            m_domains.ForEach(AppDomain.Unload);
             using (var key = Registry.CurrentUser.CreateSubKey(@"Software\IsCommon"))
             {
                 if (m_workingFolder == null)
