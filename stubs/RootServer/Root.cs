@@ -26,6 +26,12 @@ namespace RootServer
         private readonly object m_lock = new object();
         private readonly JObject m_settings;
         private readonly Dictionary<byte, Node> m_students = new Dictionary<byte, Node>();
+
+        /// <summary>
+        /// Every network code that a student's own connection was given, kept after a logout until
+        /// that connection is lost: its pool connections' commands still carry it.
+        /// </summary>
+        private readonly Dictionary<byte, Node> m_connections = new Dictionary<byte, Node>();
         private Node m_teacher;
         private JCourseInfoData m_course;
         private short m_courseNo;
@@ -189,7 +195,7 @@ namespace RootServer
             {
                 m_lastNetCode++;
             }
-            while (m_lastNetCode == 0 || m_students.ContainsKey(m_lastNetCode));
+            while (m_lastNetCode == 0 || m_connections.ContainsKey(m_lastNetCode));
 
             node.NetCode = m_lastNetCode;
             node.SysUserId = sysUserId;
@@ -198,6 +204,7 @@ namespace RootServer
             node.UserName = json["fn"] as string;
             node.StudentNumber = json["sn"] as string;
             m_students[node.NetCode] = node;
+            m_connections[node.NetCode] = node;
 
             Answer(node, command, ClassworkErrorCode.OK, new JObject { ["c"] = node.SysUserId, ["u"] = node.UserId, ["r"] = node.NetCode, ["g"] = m_courseNo });
             var notice = Notice(node);
@@ -220,6 +227,10 @@ namespace RootServer
             {
                 m_teacher = null;
             }
+            foreach (var code in m_connections.Where(c => c.Value == node).Select(c => c.Key).ToList())
+            {
+                m_connections.Remove(code);
+            }
             Node student;
             if (m_students.TryGetValue(node.NetCode, out student) && student == node)
             {
@@ -230,7 +241,7 @@ namespace RootServer
 
         /// <summary>
         /// The node that a command is from: a pool connection's commands belong to the teacher or to
-        /// the student whose network code they carry.
+        /// the student's own connection whose network code they carry, logged in or not.
         /// </summary>
         private Node Owner(Node node, Command command)
         {
@@ -243,7 +254,7 @@ namespace RootServer
             {
                 return m_teacher ?? node;
             }
-            return m_students.TryGetValue(command.Header.NetworkCode, out student) ? student : node;
+            return m_connections.TryGetValue(command.Header.NetworkCode, out student) ? student : node;
         }
 
         private static JObject Notice(Node node)

@@ -67,7 +67,7 @@ namespace IsCommonTcp.Tests
         }
 
         [Fact]
-        public void StudentLogoutTellsTheTeacher()
+        public void StudentLogoutTellsTheTeacherAndTheStudentCanLogInAgain()
         {
             using (var room = new Classroom())
             {
@@ -77,6 +77,12 @@ namespace IsCommonTcp.Tests
                 var exited = Event(teacher, "recv", "TcpAttendanceChangedEventArgs", TCPCMD.CMD_ATTENDANCE_LOGOUT);
                 Assert.Equal(1, (int)exited["NetworkCode"]);
                 Assert.Equal(101, (long)exited["SysUserId"]);
+
+                student.Run((n, a) => n.Handler.StudentLogin(101, "u101"));
+                Event(student, "resp", "TcpAttendanceChangedEventArgs", TCPCMD.CMD_ATTENDANCE_RESPONSE_SUCCESS);
+                var entered = Event(teacher, "recv", "TcpAttendanceChangedEventArgs", TCPCMD.CMD_ATTENDANCE_LOGIN);
+                Assert.Equal(2, (int)entered["NetworkCode"]);
+                Assert.Equal(101, (long)entered["SysUserId"]);
             }
         }
 
