@@ -19,14 +19,16 @@ namespace IsCommonTcp.Tests
             {
                 var teacher = room.Teacher();
                 var student = room.Student(teacher);
+                var other = room.Student(teacher, 102);
                 teacher.Run((n, a) => n.Handler.StartDesktop(n.Students));
                 Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_START_SENDDESKTOP);
                 teacher.Run((n, a) => n.Handler.SendDesktop(7, new byte[] { 1, 2, 3 }, n.Students));
                 var desktop = Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_IMAGE_SENDDESKTOP);
                 Assert.Equal(7, (int)desktop["Value1"]);
                 Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])desktop["Value2"]);
-                teacher.Run((n, a) => n.Handler.StopDesktop(n.Students));
+                teacher.Run((n, a) => n.Handler.StopDesktop(new[] { n.Students[0] }));
                 Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_STOP_SENDDESKTOP);
+                Assert.Null(other.Wait("recv", "TcpDefaultEventArgs", TCPCMD.CMD_STOP_SENDDESKTOP, 1));
             }
         }
 

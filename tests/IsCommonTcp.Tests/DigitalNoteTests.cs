@@ -36,6 +36,7 @@ namespace IsCommonTcp.Tests
             {
                 var teacher = room.Teacher();
                 var student = room.Student(teacher);
+                var other = room.Student(teacher, 102);
                 teacher.Run((n, a) => n.Handler.PreStartPresentation(new TabletUser { NetCode = 1, User = new User { SysUserId = 101, FullName = "Hana Sato" } }, n.Students));
                 var presenter = Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_PRESTART_PRESENTATION)["Value1"];
                 Assert.Equal(1, (int)presenter["NetCode"]);
@@ -43,8 +44,9 @@ namespace IsCommonTcp.Tests
                 Assert.Equal("Hana Sato", (string)presenter["User"]["FirstName"]);
                 teacher.Run((n, a) => n.Handler.StartPresentation(n.Students));
                 Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_START_PRESENTATION);
-                teacher.Run((n, a) => n.Handler.StopPresentation(n.Students));
+                teacher.Run((n, a) => n.Handler.StopPresentation(new[] { n.Students[0] }));
                 Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_STOP_PRESENTATION);
+                Assert.Null(other.Wait("recv", "TcpDefaultEventArgs", TCPCMD.CMD_STOP_PRESENTATION, 1));
             }
         }
 
@@ -55,14 +57,16 @@ namespace IsCommonTcp.Tests
             {
                 var teacher = room.Teacher();
                 var student = room.Student(teacher);
+                var other = room.Student(teacher, 102);
                 teacher.Run((n, a) => n.Handler.PreStartShared(2, n.Students));
                 Assert.Equal(2, (int)Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_PRESTART_SHARED)["Value1"]);
                 student.Run((n, a) => n.Handler.PreStartShared(3));
                 Assert.Equal(3, (int)Event(teacher, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_PRESTART_SHARED)["Value1"]);
                 teacher.Run((n, a) => n.Handler.StartShared(n.Students));
                 Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_START_SHARED);
-                teacher.Run((n, a) => n.Handler.StopShared(n.Students));
+                teacher.Run((n, a) => n.Handler.StopShared(new[] { n.Students[0] }));
                 Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_STOP_SHARED);
+                Assert.Null(other.Wait("recv", "TcpDefaultEventArgs", TCPCMD.CMD_STOP_SHARED, 1));
             }
         }
 
@@ -73,12 +77,14 @@ namespace IsCommonTcp.Tests
             {
                 var teacher = room.Teacher();
                 var student = room.Student(teacher);
+                var other = room.Student(teacher, 102);
                 teacher.Run((n, a) => n.Handler.StartComparison(true, false, n.Students));
                 var start = Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_START_COMPARISON);
                 Assert.Equal(new[] { true, false }, new[] { (bool)start["Value1"], (bool)start["Value2"] });
-                teacher.Run((n, a) => n.Handler.StopComparison(false, true, n.Students));
+                teacher.Run((n, a) => n.Handler.StopComparison(false, true, new[] { n.Students[0] }));
                 var stop = Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_STOP_COMPARISON);
                 Assert.Equal(new[] { false, true }, new[] { (bool)stop["Value1"], (bool)stop["Value2"] });
+                Assert.Null(other.Wait("recv", "TcpDefaultEventArgs", TCPCMD.CMD_STOP_COMPARISON, 1));
             }
         }
 
@@ -89,12 +95,14 @@ namespace IsCommonTcp.Tests
             {
                 var teacher = room.Teacher();
                 var student = room.Student(teacher);
+                var other = room.Student(teacher, 102);
                 teacher.Run((n, a) => n.Handler.PreStartGroupwork(new DigitalNoteGroupWorkInfo(), n.Students));
                 Assert.NotNull(Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_PRESTART_GROUPWORK)["Value1"]);
                 teacher.Run((n, a) => n.Handler.StartGroupwork(n.Students));
                 Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_START_GROUPWORK);
-                teacher.Run((n, a) => n.Handler.StopGroupwork(n.Students));
+                teacher.Run((n, a) => n.Handler.StopGroupwork(new[] { n.Students[0] }));
                 Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_STOP_GROUPWORK);
+                Assert.Null(other.Wait("recv", "TcpDefaultEventArgs", TCPCMD.CMD_STOP_GROUPWORK, 1));
             }
         }
 

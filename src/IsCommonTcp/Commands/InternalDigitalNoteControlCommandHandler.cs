@@ -313,6 +313,7 @@ namespace IsCommonTcp.Commands
 
                 string Identifier = CommandCode.GetValue("StopPresentation");
                 CommandHeaderVer1 header = CreateHeader1((CommandType)((byte)this.RunMode | (byte)RunType.CLIENT), Identifier, RunType.LOCAL, CommandDataType.PARAM_STR, true);
+                header.AddUsers(CommandManager.Manager.GetAttendanceStudentNetCode(students));
 
                 var command = new Command(this, header, string.Empty);
 
@@ -594,6 +595,7 @@ namespace IsCommonTcp.Commands
 
                 string Identifier = CommandCode.GetValue("StopShared");
                 CommandHeaderVer1 header = CreateHeader1((CommandType)((byte)this.RunMode | (byte)RunType.CLIENT), Identifier, RunType.LOCAL, CommandDataType.PARAM_STR, true);
+                header.AddUsers(CommandManager.Manager.GetAttendanceStudentNetCode(students));
 
                 var command = new Command(this, header, string.Empty);
 
@@ -653,6 +655,7 @@ namespace IsCommonTcp.Commands
 
                 string Identifier = CommandCode.GetValue("StopComparison");
                 CommandHeaderVer1 header = CreateHeader1((CommandType)((byte)this.RunMode | (byte)RunType.CLIENT), Identifier, RunType.LOCAL, CommandDataType.PARAM_STR, true);
+                header.AddUsers(CommandManager.Manager.GetAttendanceStudentNetCode(students));
 
 
                 var values = new List<KeyValuePair<string, Object>> {
@@ -920,6 +923,7 @@ namespace IsCommonTcp.Commands
 
                 string Identifier = CommandCode.GetValue("StopGroupwork");
                 CommandHeaderVer1 header = CreateHeader1((CommandType)((byte)this.RunMode | (byte)RunType.CLIENT), Identifier, RunType.LOCAL, CommandDataType.PARAM_STR, true);
+                header.AddUsers(CommandManager.Manager.GetAttendanceStudentNetCode(students));
 
                 var command = new Command(this, header, string.Empty);
 

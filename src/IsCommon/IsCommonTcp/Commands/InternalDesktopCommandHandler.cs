@@ -103,6 +103,7 @@ namespace IsCommonTcp.Commands
                 this.Debug( LogLevel.DEBUG, PREFIX, serialNo, "BEGIN", GetMethodName() );
 
                 CommandHeaderVer1 header = CommandHandlerBase.CreateHeader1( CommandType.Request | ( CommandType )this.RunMode, CommandCode.GetValue( GetMethodName() ), RunType.SchoolServer, CommandDataType.Json | CommandDataType.Compressed, true );
+                header.AddUsers( CommandManager.Manager.GetAttendanceStudentNetCode( students ) );
                 Command send_command = new Command( this, header, string.Empty );
                 base.Send( send_command );
                 this.Debug( LogLevel.DEBUG, PREFIX, serialNo, "END", GetMethodName() );
