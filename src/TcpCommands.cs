@@ -391,7 +391,7 @@ namespace IsCommonTcp.Const
 		/// <summary>
 		/// 出欠確認　生徒がIDを重複して入力したレスポンスコマンド
 		/// </summary>
-		public const uint CMD_ATTENDANCE_RESPONSE_DOUBLE = 10043;
+		public const uint CMD_ATTENDANCE_RESPONSE_DOUBLE = 10051;
 		/// <summary>
 		/// コース情報の連携
 		/// </summary>

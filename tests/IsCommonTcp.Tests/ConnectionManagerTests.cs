@@ -54,6 +54,7 @@ namespace IsCommonTcp.Tests
                 var student = room.Student(teacher);
                 teacher.Run((n, a) => n.Handler.SendCourseInfo(new CourseInfo { GradeId = 1, ClassId = 2, SubjectId = 3, PeriodId = 4, CourseDate = new DateTime(2026, 12, 10, 9, 30, 0) }, n.Students));
                 var course = Event(student, "recv", "TcpCourseChangedEventArgs", TCPCMD.CMD_COURSE_INFO)["Course"];
+                Assert.Single(typeof(TCPCMD).GetFields(), field => TCPCMD.CMD_COURSE_INFO.Equals(field.GetValue(null)));
                 Assert.Equal(new[] { 1, 2, 3, 4 }, new[] { (int)course["GradeId"], (int)course["ClassId"], (int)course["SubjectId"], (int)course["PeriodId"] });
                 Assert.Equal(new DateTime(2026, 12, 10, 9, 30, 0), (DateTime)course["CourseDate"]);
             }
