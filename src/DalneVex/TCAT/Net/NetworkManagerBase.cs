@@ -136,7 +136,8 @@ namespace DalneVex.TCAT.Net
 
         /// <summary>
         /// Sends on the pool (one connection a command code, to keep each code's order), else on
-        /// the connection.
+        /// the connection. A pool connection that fails leaves the pool (StartPool opens it anew)
+        /// and the command goes on the others.
         /// </summary>
         internal void Send(Command command)
         {
@@ -158,6 +159,15 @@ namespace DalneVex.TCAT.Net
             catch (Exception ex)
             {
                 Trace.TraceError("NetworkManagerBase::Send() CODE[0x{0:X8}] ERR[{1}].", command.Header.CommandCode, ex.Message);
+                lock (m_lock)
+                {
+                    if (!m_pool.Remove(client))
+                    {
+                        return;
+                    }
+                }
+                client.Close();
+                Send(command);
             }
         }
 
