@@ -397,10 +397,10 @@ namespace IsCommonTcp.ActionHandlers
             this.ReceiveRaiseEvent(new EventArgs.TcpCourseChangedEventArgs((uint)SetupActionType.Net.SendCourseInfo, course));
         }
 
-        public void StartupConnectionManagerReceived(string str1, string str2, string str3, string str4)
+        public void StartupConnectionManagerReceived(string folderSetting, string classSetting, string students, string teachers)
         {
             Log.Info(9, GetType().Name, "StartupConnectionManagerProcReceived", "resp", string.Empty);
-            ResponseRaiseEvent(new EventArgs.TcpDefaultEventArgs((uint)SetupActionType.Net.StartupConnectionManager, 0, str1, str2, str3, str4));
+            ResponseRaiseEvent(new EventArgs.TcpDefaultEventArgs((uint)SetupActionType.Net.StartupConnectionManager, 0, folderSetting, classSetting, students, teachers));
         }
         #endregion
 

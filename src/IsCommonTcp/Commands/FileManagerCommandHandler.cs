@@ -271,8 +271,8 @@ namespace IsCommonTcp.Commands {
             }
             Type type = null;
 
-            int tmp = jt.Value<int?>() ?? FileType_Unknown;
-            switch (tmp) {
+            int fileType = jt.Value<int?>() ?? FileType_Unknown;
+            switch (fileType) {
                 case FileType_FileInfo:
                     type = typeof(FileInfo);
                     break;
@@ -287,15 +287,13 @@ namespace IsCommonTcp.Commands {
             if (false == file.TryGetValue(KeyTransFileData, out jt)) {
                 return false;
             }
-            var data_ = jt.Value<byte[]>();
+            var fileData = jt.Value<byte[]>();
 
             if (false == file.TryGetValue(KeyTransFileSavedRun, out jt)) {
                 return false;
             }
-            int? tmp_;
-
-            tmp_ = jt.Value<int?>();
-            var saverun = (null != tmp_) && (1 == tmp_);
+            int? savedRunValue = jt.Value<int?>();
+            var saverun = (null != savedRunValue) && (1 == savedRunValue);
 
             string ddpath = null;
             if (false == file.TryGetValue(KeyTransFileDistributionDirectoryPath, out jt)) {
@@ -306,7 +304,7 @@ namespace IsCommonTcp.Commands {
             f = new TcpTransFile() {
                 FileName = fname,
                 FileType = type,
-                FileData = data_,
+                FileData = fileData,
                 SavedRun = saverun,
                 DistributionDirectoryPath = ddpath,
             };
@@ -436,13 +434,13 @@ namespace IsCommonTcp.Commands {
                 }
                 var mode = (FileManager.TcpTransMode)Convert.ToInt32(data[BsonKey.TransMode]);
 
-                TcpTransFile tmpTp = null;
-                if (false == this.ReadTcpTransFile(data, out tmpTp)) {
+                TcpTransFile transFile = null;
+                if (false == this.ReadTcpTransFile(data, out transFile)) {
                     return;
                 }
 
                 this.ReceivedTalk("main", this
-                    , new object[] { tmpTp, mode }
+                    , new object[] { transFile, mode }
                     , MethodBase.GetCurrentMethod().Name);
                 cleared = true;
             }
@@ -472,7 +470,7 @@ namespace IsCommonTcp.Commands {
                 return;
             }
 
-            var header_ = e.Header as CommandHeaderVer1;
+            var requestHeader = e.Header as CommandHeaderVer1;
 
             var data = e.GetJsonValue();
             object obj = null;
@@ -483,13 +481,13 @@ namespace IsCommonTcp.Commands {
             obj = data[BsonKey.TransMode];
             var mode = (FileManager.TcpTransMode)Convert.ToInt32(obj);
 
-            TcpTransFile tmpTp = null;
-            if (false == this.ReadTcpTransFile(data, out tmpTp)) {
+            TcpTransFile transFile = null;
+            if (false == this.ReadTcpTransFile(data, out transFile)) {
                 return;
             }
 
             this.ReceivedTalk("main", this
-                , new object[] { tmpTp, mode }
+                , new object[] { transFile, mode }
                 , MethodBase.GetCurrentMethod().Name);
 
             if (RunType.Leader == this.RunMode) {
@@ -501,7 +499,7 @@ namespace IsCommonTcp.Commands {
                 header.ResponseCode = (short)(e.HasError ? 0 : 1);
 
                 if (e.IsStudent) {
-                    header.AddUser(header_.NetworkCode);
+                    header.AddUser(requestHeader.NetworkCode);
                 }
 
                 var res = new Command(this, header, string.Empty);
@@ -538,17 +536,17 @@ namespace IsCommonTcp.Commands {
                 return;
             }
 
-            var header_ = e.Header as CommandHeaderVer1;
+            var requestHeader = e.Header as CommandHeaderVer1;
 
             var data = e.GetJsonValue();
 
-            TcpTransFile tmpTp = null;
-            if (false == this.ReadTcpTransFile(data, out tmpTp)) {
+            TcpTransFile transFile = null;
+            if (false == this.ReadTcpTransFile(data, out transFile)) {
                 return;
             }
 
             this.ReceivedTalk("main", this
-                , new object[] { tmpTp }
+                , new object[] { transFile }
                 , MethodBase.GetCurrentMethod().Name);
 
             if (RunType.Leader == this.RunMode) {
@@ -560,7 +558,7 @@ namespace IsCommonTcp.Commands {
                 header.ResponseCode = (short)(e.HasError ? 0 : 1);
 
                 if (e.IsStudent) {
-                    header.AddUser(header_.NetworkCode);
+                    header.AddUser(requestHeader.NetworkCode);
                 }
 
                 var res = new Command(this, header, string.Empty);

@@ -228,9 +228,9 @@ namespace IsCommonTcp.Commands
 
             if (RunMode == RunType.Client)
             {
-                var v = (int)(System.Int64)e.GetJsonValue()["v"];
+                var id = (int)(System.Int64)e.GetJsonValue()["v"];
                 this.SendDefaultResponse(e, 1);
-                this.Talk("main", "SpeedQuizPreparationV2Received", this, new object[] { v }, MethodInfo.GetCurrentMethod().Name);
+                this.Talk("main", "SpeedQuizPreparationV2Received", this, new object[] { id }, MethodInfo.GetCurrentMethod().Name);
                 e.Handled = true;
             }
             else if (RunMode == RunType.Server)
@@ -255,8 +255,8 @@ namespace IsCommonTcp.Commands
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
                 this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
-                var v = (int)(System.Int64)e.GetJsonValue()["v"];
-                this.Talk("main", "SpeedQuizStartV2Received", this, new object[] { v }, MethodInfo.GetCurrentMethod().Name);
+                var id = (int)(System.Int64)e.GetJsonValue()["v"];
+                this.Talk("main", "SpeedQuizStartV2Received", this, new object[] { id }, MethodInfo.GetCurrentMethod().Name);
                 e.Handled = true;
                 this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
@@ -269,8 +269,8 @@ namespace IsCommonTcp.Commands
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
                 this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
-                var v = IntToBoolean((int)(System.Int64)e.GetJsonValue()["v"]);
-                this.Talk("main", "SpeedQuizStopV2Received", this, new object[] { v }, MethodInfo.GetCurrentMethod().Name);
+                var bQuizFinished = IntToBoolean((int)(System.Int64)e.GetJsonValue()["v"]);
+                this.Talk("main", "SpeedQuizStopV2Received", this, new object[] { bQuizFinished }, MethodInfo.GetCurrentMethod().Name);
                 e.Handled = true;
                 this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
@@ -284,8 +284,8 @@ namespace IsCommonTcp.Commands
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
                 this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
                 var hVer1 = (CommandHeaderVer1)e.Header;
-                var v = (int)(System.Int64)e.GetJsonValue()["v"];
-                this.Talk("main", "SpeedQuizBuzzV2Received", this, new object[] { hVer1.NetworkCode, v }, MethodInfo.GetCurrentMethod().Name);
+                var id = (int)(System.Int64)e.GetJsonValue()["v"];
+                this.Talk("main", "SpeedQuizBuzzV2Received", this, new object[] { hVer1.NetworkCode, id }, MethodInfo.GetCurrentMethod().Name);
                 e.Handled = true;
                 this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
