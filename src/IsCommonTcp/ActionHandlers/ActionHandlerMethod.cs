@@ -270,7 +270,6 @@ namespace IsCommonTcp.ActionHandlers
                 return;
             }
 
-            var message = args.Message;
             var errType = (ClassworkErrorCode)args.Tag;
 
             Log.Error(1, GetType().Name, "StartCourseFailure", "resp", "ERRORCODE[{0}]", (int)errType);
@@ -292,7 +291,6 @@ namespace IsCommonTcp.ActionHandlers
                 return;
             }
 
-            var message = args.Message;
             var errType = (ClassworkErrorCode)args.Tag;
 
             Log.Error(1, GetType().Name, "CloseCourseFailure", "resp", "ERRORCODE[{0}]", (int)errType);
@@ -308,7 +306,6 @@ namespace IsCommonTcp.ActionHandlers
                 return;
             }
 
-            var netcode = (short)tag[0];
             var jstudents = tag[1] as JStudentNetList;
             if (jstudents != null && 0 < jstudents.List.Count)
             {

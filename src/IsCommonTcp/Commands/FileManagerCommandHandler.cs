@@ -473,13 +473,11 @@ namespace IsCommonTcp.Commands {
             var requestHeader = e.Header as CommandHeaderVer1;
 
             var data = e.GetJsonValue();
-            object obj = null;
 
             if (false == data.ContainsKey(BsonKey.TransMode)) {
                 return;
             }
-            obj = data[BsonKey.TransMode];
-            var mode = (FileManager.TcpTransMode)Convert.ToInt32(obj);
+            var mode = (FileManager.TcpTransMode)Convert.ToInt32(data[BsonKey.TransMode]);
 
             TcpTransFile transFile = null;
             if (false == this.ReadTcpTransFile(data, out transFile)) {

@@ -298,7 +298,6 @@ namespace IsCommonTcp.Commands
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
                 this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
-                var hVer1 = (CommandHeaderVer1)e.Header;
                 var id = (int)(System.Int64)e.GetJsonValue()["id"];
                 var quizAnswerRights = IntToBoolean((int)(System.Int64)e.GetJsonValue()["q"]);
                 this.Talk("main", "SpeedQuizAnswerV2Received", this, new object[] { id, quizAnswerRights }, MethodInfo.GetCurrentMethod().Name);

@@ -240,33 +240,28 @@ namespace IsCommonTcp.Commands
             if (RunType.NetworkTablet == this.RunMode && e.IsResponse)
             {
                 var json = e.GetJsonValue();
-                object val = null;
                 var folderSetting = string.Empty;
                 var classSetting = string.Empty;
                 var students = string.Empty;
                 var teachers = string.Empty;
                 if (json.ContainsKey("FolderSetting"))
                 {
-                    val = json["FolderSetting"];
-                    folderSetting = val.ToString();
+                    folderSetting = json["FolderSetting"].ToString();
                 }
 
                 if (json.ContainsKey("ClassSetting"))
                 {
-                    val = json["ClassSetting"];
-                    classSetting = val.ToString();
+                    classSetting = json["ClassSetting"].ToString();
                 }
 
                 if (json.ContainsKey("ClassSettingStudentList"))
                 {
-                    val = json["ClassSettingStudentList"];
-                    students = val.ToString();
+                    students = json["ClassSettingStudentList"].ToString();
                 }
 
                 if (json.ContainsKey("ClassSettingTeacherList"))
                 {
-                    val = json["ClassSettingTeacherList"];
-                    teachers = val.ToString();
+                    teachers = json["ClassSettingTeacherList"].ToString();
                 }
 
                 this.Talk("main", "StartupConnectionManagerReceived", this, new object[] { folderSetting, classSetting, students, teachers }, "StartupConnectionManagerProc");

@@ -408,8 +408,7 @@ namespace IsCommonTcp.Commands
                 if ( null != header )
                 {
                     Hashtable table = e.GetJsonValue();
-                    object source = table[ "o" ];
-                    int operation = Convert.ToInt32( source );
+                    int operation = Convert.ToInt32( table[ "o" ] );
                     byte[] bytes = e.GetJsonValue()[ "i" ] as byte[];
                     if ( null == bytes )
                     {

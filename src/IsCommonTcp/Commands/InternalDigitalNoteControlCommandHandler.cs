@@ -1102,7 +1102,7 @@ namespace IsCommonTcp.Commands
 				int no = GetSerialNo ("DigitalNoteControl");
 				this.Debug (CommandConst.LOG_BEGIN, PREFIX, no, "BEGIN", "DigitalNoteControl");
 
-				int type           = (int)((long)e.GetJsonValue () [(object)"v"]);
+				int type           = (int)((long)e.GetJsonValue () ["v"]);
 
 				this.Talk ("main", "DigitalNoteControlReceived", this, new object[] { type }, "DigitalNoteControlProc");
 				e.Handled = true;
@@ -1122,10 +1122,10 @@ namespace IsCommonTcp.Commands
 
                 var user = new TabletUser();
 
-                user.NetCode = byte.Parse(e.GetJsonValue()[(object)"n"].ToString());
+                user.NetCode = byte.Parse(e.GetJsonValue()["n"].ToString());
                 user.User = new User();
-                user.User.SysUserId = long.Parse(e.GetJsonValue()[(object)"s"].ToString());
-                user.User.FirstName = e.GetJsonValue()[(object)"fn"].ToString();
+                user.User.SysUserId = long.Parse(e.GetJsonValue()["s"].ToString());
+                user.User.FirstName = e.GetJsonValue()["fn"].ToString();
                 this.Talk("main", "PreStartPresentationReceived", this, new object[] { user }, "PreStartPresentationProc");
 
                 e.Handled = true;
@@ -1197,7 +1197,7 @@ namespace IsCommonTcp.Commands
             this.Debug(CommandConst.LOG_BEGIN, PREFIX, no, "BEGIN", "PreStartSharedProc");
 
 
-            int type = (int)((long)e.GetJsonValue()[(object)"v"]);
+            int type = (int)((long)e.GetJsonValue()["v"]);
 
             this.Talk("main", "PreStartSharedReceived", this, new object[] { type }, "PreStartSharedProc");
 
@@ -1262,8 +1262,8 @@ namespace IsCommonTcp.Commands
                 this.Debug(CommandConst.LOG_BEGIN, PREFIX, no, "BEGIN", "StartComparisonProc");
 
 
-                bool bDigitalNotePage = IntToBoolean((int)((long)e.GetJsonValue()[(object)"t"]));
-                bool bReception       = IntToBoolean((int)((long)e.GetJsonValue()[(object)"r"]));
+                bool bDigitalNotePage = IntToBoolean((int)((long)e.GetJsonValue()["t"]));
+                bool bReception       = IntToBoolean((int)((long)e.GetJsonValue()["r"]));
 
                 this.Talk("main", "StartComparisonReceived", this, new object[] { bDigitalNotePage, bReception }, "StartComparisonProc");
                 e.Handled = true;
@@ -1280,8 +1280,8 @@ namespace IsCommonTcp.Commands
                 this.Debug(CommandConst.LOG_BEGIN, PREFIX, no, "BEGIN", "StopComparisonProc");
 
 
-                bool bDigitalNotePage = IntToBoolean((int)((long)e.GetJsonValue()[(object)"t"]));
-                bool bReception       = IntToBoolean((int)((long)e.GetJsonValue()[(object)"r"]));
+                bool bDigitalNotePage = IntToBoolean((int)((long)e.GetJsonValue()["t"]));
+                bool bReception       = IntToBoolean((int)((long)e.GetJsonValue()["r"]));
 
                 this.Talk("main", "StopComparisonReceived", this, new object[] { bDigitalNotePage, bReception }, "StopComparisonProc");
                 e.Handled = true;

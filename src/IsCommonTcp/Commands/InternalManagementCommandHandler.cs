@@ -159,8 +159,7 @@ namespace IsCommonTcp.Commands
 
             if (RunType.NetworkTablet == this.RunMode)
             {
-                var message = string.Empty;
-                message = e.GetJsonValue()["v"] as string;
+                var message = e.GetJsonValue()["v"] as string;
                 this.Talk("main", "ChangeStudentState", this, new object[] { StudentStateType.Lock, message }, "LockProc");
                 this.SendDefaultResponse(e, 1);
                 e.Handled = true;
