@@ -204,12 +204,12 @@ namespace IsCommonTcp.ActionHandlers
             if (e.HasError)
             {
                 var errorCode = int.Parse(e.ErrorMessage);
-                if (errorCode == 6)
+                if (errorCode == (int)ClassworkErrorCode.NoneCourse)
                 {
                     Log.Warning(7, GetType().Name, "LoginCompleted", "resp", "ERRORCODE[None]");
                     ResponseRaiseEvent(new EventArgs.TcpAttendanceChangedEventArgs((uint)ClassworkActionType.Operation.LoginNoneCourse));
                 }
-                else if (errorCode == 8)
+                else if (errorCode == (int)ClassworkErrorCode.NoStudent)
                 {
                     Log.Warning(7, GetType().Name, "LoginCompleted", "resp", "ERRORCODE[NoStudent]");
                     ResponseRaiseEvent(new EventArgs.TcpAttendanceChangedEventArgs((uint)ClassworkActionType.Operation.LoginNoStudent));

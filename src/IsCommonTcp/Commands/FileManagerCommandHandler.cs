@@ -63,7 +63,7 @@ namespace IsCommonTcp.Commands {
                 return;
             }
 
-            var header = base.CreateHeader((CommandType)(byte)((int)this.RunMode | 1), target, CommandDataType.JSON
+            var header = base.CreateHeader(CommandType.Request | (CommandType)this.RunMode, target, CommandDataType.JSON
                 , false, targets
                 , MethodBase.GetCurrentMethod().Name);
 
@@ -104,7 +104,7 @@ namespace IsCommonTcp.Commands {
                 return;
             }
 
-            var header = base.CreateHeader((CommandType)(byte)((int)this.RunMode | 1), target, CommandDataType.JSON
+            var header = base.CreateHeader(CommandType.Request | (CommandType)this.RunMode, target, CommandDataType.JSON
                 , false, targets
                 , MethodBase.GetCurrentMethod().Name);
 
@@ -135,7 +135,7 @@ namespace IsCommonTcp.Commands {
 
         public void RunManagedFiles(IEnumerable<String> virtualPaths, IEnumerable<TabletUser> targets) {
 
-            var header = CommandHandlerBase.CreateHeader1((CommandType)(byte)((int)this.RunMode | 4)
+            var header = CommandHandlerBase.CreateHeader1(CommandType.Notify | (CommandType)this.RunMode
                 , CommandCode.GetValue("RunManagedFiles")
                 , RunType.Execution
                 , CommandDataType.OpeNotePage
@@ -149,7 +149,7 @@ namespace IsCommonTcp.Commands {
 
         public void DigitalNoteTransfer(TcpTransFile file, IEnumerable<TabletUser> targets) {
 
-            var header = base.CreateHeader((CommandType)(byte)((int)this.RunMode | 1), RunType.Execution, CommandDataType.JSON
+            var header = base.CreateHeader(CommandType.Request | (CommandType)this.RunMode, RunType.Execution, CommandDataType.JSON
                 , false, targets
                 , MethodBase.GetCurrentMethod().Name);
 
@@ -176,7 +176,7 @@ namespace IsCommonTcp.Commands {
 
         public void DigitalNoteRecovery(IEnumerable<TabletUser> targets, bool enableSavedNotePageOnly) {
 
-            var header = base.CreateHeader((CommandType)(byte)((int)this.RunMode | 4), RunType.Execution, CommandDataType.OpeNotePage, false, targets
+            var header = base.CreateHeader(CommandType.Notify | (CommandType)this.RunMode, RunType.Execution, CommandDataType.OpeNotePage, false, targets
                 , MethodBase.GetCurrentMethod().Name);
 
             var parameters = new List<KeyValuePair<string, object>>();
@@ -185,7 +185,7 @@ namespace IsCommonTcp.Commands {
         }
 
         public void DistributionFileRecovery(IEnumerable<DistributionFileHistory> files, IEnumerable<TabletUser> targets) {
-            var header = base.CreateHeader((CommandType)(byte)((int)this.RunMode | 4), RunType.Execution, CommandDataType.JSON
+            var header = base.CreateHeader(CommandType.Notify | (CommandType)this.RunMode, RunType.Execution, CommandDataType.JSON
                 , false, targets
                 , MethodBase.GetCurrentMethod().Name);
 
@@ -208,7 +208,7 @@ namespace IsCommonTcp.Commands {
 
         public void DigitalNoteSave(IEnumerable<TabletUser> targets, bool enableSavedNotePageOnly) {
 
-            var header = base.CreateHeader((CommandType)(byte)((int)this.RunMode | 4), RunType.Execution, CommandDataType.OpeNotePage, false, targets
+            var header = base.CreateHeader(CommandType.Notify | (CommandType)this.RunMode, RunType.Execution, CommandDataType.OpeNotePage, false, targets
                 , MethodBase.GetCurrentMethod().Name);
 
             var parameters = new List<KeyValuePair<string, object>>();
@@ -412,7 +412,7 @@ namespace IsCommonTcp.Commands {
             if (e.IsResponse) {
                 var header = e.Header as CommandHeaderBase;
 
-                if ((null != header) && (1 == header.ResponseCode) && !header.HasError) {
+                if ((null != header) && ((short)CommandResponse.SUCCEEDED == header.ResponseCode) && !header.HasError) {
                     this.CompletedTalk("main", this
                         , new object[] { FileManager.TcpTransMode.Regular, true }
                         , MethodBase.GetCurrentMethod().Name);
@@ -455,7 +455,7 @@ namespace IsCommonTcp.Commands {
             if (e.IsResponse) {
                 var header = e.Header as CommandHeaderVer1;
 
-                if ((1 == header.ResponseCode) && !header.HasError) {
+                if (((short)CommandResponse.SUCCEEDED == header.ResponseCode) && !header.HasError) {
                     this.CompletedTalk("main", this
                         , new object[] { FileManager.TcpTransMode.Recovery, true }
                         , MethodBase.GetCurrentMethod().Name);
@@ -490,11 +490,11 @@ namespace IsCommonTcp.Commands {
 
             if (RunType.Leader == this.RunMode) {
 
-                var header = CommandHandlerBase.CreateHeader1((CommandType)(byte)(2 | (int)this.RunMode), e.Header.CommandCode
+                var header = CommandHandlerBase.CreateHeader1(CommandType.Response | (CommandType)this.RunMode, e.Header.CommandCode
                     , e.GetSenderType(), CommandDataType.OpeNotePage
                     , true);
                 header.UniqueId = e.UniqueID;
-                header.ResponseCode = (short)(e.HasError ? 0 : 1);
+                header.ResponseCode = (short)(e.HasError ? CommandResponse.FAILED : CommandResponse.SUCCEEDED);
 
                 if (e.IsStudent) {
                     header.AddUser(requestHeader.NetworkCode);
@@ -504,7 +504,7 @@ namespace IsCommonTcp.Commands {
                 base.Send(res, -1, false);
             }
             else {
-                this.SendDefaultResponse(e, 1);
+                this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
             }
             e.Handled = true;
         }
@@ -512,7 +512,7 @@ namespace IsCommonTcp.Commands {
         public void RunManagedFilesProc(object sender, ICommandEventArgs e) {
             var data = e.GetJsonValue();
             this.ReceivedTalk("main", this, new object[] { data.Values.OfType<string>().ToArray() }, MethodBase.GetCurrentMethod().Name);
-            this.SendDefaultResponse(e, 1);
+            this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
         }
 
         public void DigitalNoteTransferProc(object sender, ICommandEventArgs e) {
@@ -520,7 +520,7 @@ namespace IsCommonTcp.Commands {
             if (e.IsResponse) {
                 var header = e.Header as CommandHeaderVer1;
 
-                if ((1 == header.ResponseCode) && !header.HasError) {
+                if (((short)CommandResponse.SUCCEEDED == header.ResponseCode) && !header.HasError) {
                     this.CompletedTalk("main", this
                         , new object[] { FileManager.TcpTransMode.Regular, true }
                         , MethodBase.GetCurrentMethod().Name);
@@ -549,11 +549,11 @@ namespace IsCommonTcp.Commands {
 
             if (RunType.Leader == this.RunMode) {
 
-                var header = CommandHandlerBase.CreateHeader1((CommandType)(byte)(2 | (int)this.RunMode), e.Header.CommandCode
+                var header = CommandHandlerBase.CreateHeader1(CommandType.Response | (CommandType)this.RunMode, e.Header.CommandCode
                     , e.GetSenderType(), CommandDataType.OpeNotePage
                     , true);
                 header.UniqueId = e.UniqueID;
-                header.ResponseCode = (short)(e.HasError ? 0 : 1);
+                header.ResponseCode = (short)(e.HasError ? CommandResponse.FAILED : CommandResponse.SUCCEEDED);
 
                 if (e.IsStudent) {
                     header.AddUser(requestHeader.NetworkCode);
@@ -563,7 +563,7 @@ namespace IsCommonTcp.Commands {
                 base.Send(res, -1, false);
             }
             else {
-                this.SendDefaultResponse(e, 1);
+                this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
             }
             e.Handled = true;
         }
@@ -579,7 +579,7 @@ namespace IsCommonTcp.Commands {
             this.ReceivedTalk("main", this
                 , new object[] { enableSavedNotePageOnly }
                 , MethodBase.GetCurrentMethod().Name);
-            this.SendDefaultResponse(e, 1);
+            this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
         }
 
         public void DistributionFileRecoveryProc(object sender, ICommandEventArgs e) {
@@ -594,7 +594,7 @@ namespace IsCommonTcp.Commands {
                 , new object[] { hist }
                 , MethodBase.GetCurrentMethod().Name);
 
-            this.SendDefaultResponse(e, 1);
+            this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
         }
 
         public void DigitalNoteSaveProc(object sender, ICommandEventArgs e) {
@@ -608,7 +608,7 @@ namespace IsCommonTcp.Commands {
             this.ReceivedTalk("main", this
                 , new object[] { enableSavedNotePageOnly }
                 , MethodBase.GetCurrentMethod().Name);
-            this.SendDefaultResponse(e, 1);
+            this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
         }
         #endregion
     }

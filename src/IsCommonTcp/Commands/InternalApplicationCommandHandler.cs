@@ -28,7 +28,7 @@ namespace IsCommonTcp.Commands
         public InternalApplicationCommandHandler(CommandManagerBase manager)
             : base(manager)
         {
-            this.Debug(9, PREFIX, 0, BEGIN, "InternalApplicationCommandHandler");
+            this.Debug(CommandLevel.Line, PREFIX, 0, BEGIN, "InternalApplicationCommandHandler");
 
             // ネットワーク上の受信ポート。
             Target = 0x09000000u;
@@ -46,10 +46,10 @@ namespace IsCommonTcp.Commands
             if (RunMode == RunType.Server)
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-                this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
 
                 // 送信するコマンドの内容を設定する。
-                var hVer1 = CreateHeader1((CommandType)(byte)((int)RunMode | 4), CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
+                var hVer1 = CreateHeader1(CommandType.Notify | (CommandType)RunMode, CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
                     RunType.Client, CommandDataType.JSON, true);
                 hVer1.AddUsers(CommandManager.Manager.GetAttendanceStudentNetCode(students));
 
@@ -64,7 +64,7 @@ namespace IsCommonTcp.Commands
                 keyValues.Add(Command.KV("aa", info.CommandLine_Android));
                 var cmd = new Command(this, hVer1, keyValues.ToArray());
                 this.Send(cmd, -1, false);
-                this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -74,10 +74,10 @@ namespace IsCommonTcp.Commands
             if (RunMode == RunType.Server)
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-                this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
 
                 // 送信するコマンドの内容を設定する。
-                var hVer1 = CreateHeader1((CommandType)(byte)((int)RunMode | 1), CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
+                var hVer1 = CreateHeader1(CommandType.Request | (CommandType)RunMode, CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
                     RunType.Client, CommandDataType.JSON, true);
                 hVer1.AddUsers(CommandManager.Manager.GetSelectedStudentNetCode(students));
 
@@ -85,7 +85,7 @@ namespace IsCommonTcp.Commands
                 var data = CommandHandlerBase.SingleJsonN("v", id);
                 var cmd = new Command(this, hVer1, data);
                 this.Send(cmd, -1, false);
-                this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -95,10 +95,10 @@ namespace IsCommonTcp.Commands
             if (RunMode == RunType.Server)
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-                this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
 
                 // 送信するコマンドの内容を設定する。
-                var hVer1 = CreateHeader1((CommandType)(byte)((int)RunMode | 4), CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
+                var hVer1 = CreateHeader1(CommandType.Notify | (CommandType)RunMode, CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
                     RunType.Client, CommandDataType.JSON, true);
                 hVer1.AddUsers(CommandManager.Manager.GetSelectedStudentNetCode(students));
 
@@ -106,7 +106,7 @@ namespace IsCommonTcp.Commands
                 var data = CommandHandlerBase.SingleJsonN("v", id);
                 var cmd = new Command(this, hVer1, data);
                 this.Send(cmd, -1, false);
-                this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -117,10 +117,10 @@ namespace IsCommonTcp.Commands
             if (RunMode == RunType.Server)
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-                this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
 
                 // 送信するコマンドの内容を設定する。
-                var hVer1 = CreateHeader1((CommandType)(byte)((int)RunMode | 4), CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
+                var hVer1 = CreateHeader1(CommandType.Notify | (CommandType)RunMode, CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
                     RunType.Client, CommandDataType.JSON, true);
                 hVer1.AddUsers(CommandManager.Manager.GetSelectedStudentNetCode(students));
 
@@ -128,7 +128,7 @@ namespace IsCommonTcp.Commands
                 var data = CommandHandlerBase.SingleJsonN("v", BooleanToInt(bQuizFinished));
                 var cmd = new Command(this, hVer1, data);
                 this.Send(cmd, -1, false);
-                this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -138,17 +138,17 @@ namespace IsCommonTcp.Commands
             if (RunMode == RunType.Client)
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-                this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
 
                 // 送信するコマンドの内容を設定する。
-                var hVer1 = CreateHeader1((CommandType)(byte)((int)RunMode | 4), CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
+                var hVer1 = CreateHeader1(CommandType.Notify | (CommandType)RunMode, CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
                     RunType.Server, CommandDataType.JSON, true);
 
                 // 送信するコマンドを作って送信する。
                 var data = CommandHandlerBase.SingleJsonN("v", id);
                 var cmd = new Command(this, hVer1, data);
                 this.Send(cmd, -1, false);
-                this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -158,10 +158,10 @@ namespace IsCommonTcp.Commands
             if (RunMode == RunType.Server)
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-                this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
 
                 // 送信するコマンドの内容を設定する。
-                var hVer1 = CreateHeader1((CommandType)(byte)((int)RunMode | 4), CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
+                var hVer1 = CreateHeader1(CommandType.Notify | (CommandType)RunMode, CommandCode.GetValue(MethodInfo.GetCurrentMethod().Name),
                     RunType.Client, CommandDataType.JSON, true);
                 hVer1.AddUsers(CommandManager.Manager.GetAttendanceStudentNetCode(students));
 
@@ -171,7 +171,7 @@ namespace IsCommonTcp.Commands
                 keyValues.Add(Command.KV("q", BooleanToInt(bQuizAnswerRights)));
                 var cmd = new Command(this, hVer1, keyValues.ToArray());
                 this.Send(cmd, -1, false);
-                this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -189,7 +189,7 @@ namespace IsCommonTcp.Commands
             if (RunMode == RunType.Client)
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-                this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
                 var ex = false;
                 var wp = string.Empty;
                 var wa = string.Empty;
@@ -202,7 +202,7 @@ namespace IsCommonTcp.Commands
                 catch (System.Exception)
                 { // 正常にデータを取り出せなかったので何もしない。
 
-                    this.Error(1, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                    this.Error((int)LogCommon.Error, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
                     return;
                 }
                 if (string.IsNullOrEmpty(wa))
@@ -216,7 +216,7 @@ namespace IsCommonTcp.Commands
                 }
 
                 e.Handled = true;
-                this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -224,12 +224,12 @@ namespace IsCommonTcp.Commands
         public void SpeedQuizPreparationV2Proc(object sender, ICommandEventArgs e)
         {
             var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-            this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+            this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
 
             if (RunMode == RunType.Client)
             {
                 var id = (int)(System.Int64)e.GetJsonValue()["v"];
-                this.SendDefaultResponse(e, 1);
+                this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
                 this.Talk("main", "SpeedQuizPreparationV2Received", this, new object[] { id }, MethodInfo.GetCurrentMethod().Name);
                 e.Handled = true;
             }
@@ -245,7 +245,7 @@ namespace IsCommonTcp.Commands
                 e.Handled = true;
             }
 
-            this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+            this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
         }
 
         /// <summary>[テクニカル・スピード問題]：要素番号 v のドリルのノック開始。</summary>
@@ -254,11 +254,11 @@ namespace IsCommonTcp.Commands
             if (RunMode == RunType.Client)
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-                this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
                 var id = (int)(System.Int64)e.GetJsonValue()["v"];
                 this.Talk("main", "SpeedQuizStartV2Received", this, new object[] { id }, MethodInfo.GetCurrentMethod().Name);
                 e.Handled = true;
-                this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -268,11 +268,11 @@ namespace IsCommonTcp.Commands
             if (RunMode == RunType.Client)
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-                this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
                 var bQuizFinished = IntToBoolean((int)(System.Int64)e.GetJsonValue()["v"]);
                 this.Talk("main", "SpeedQuizStopV2Received", this, new object[] { bQuizFinished }, MethodInfo.GetCurrentMethod().Name);
                 e.Handled = true;
-                this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -282,12 +282,12 @@ namespace IsCommonTcp.Commands
             if (RunMode == RunType.Server)
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-                this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
                 var hVer1 = (CommandHeaderVer1)e.Header;
                 var id = (int)(System.Int64)e.GetJsonValue()["v"];
                 this.Talk("main", "SpeedQuizBuzzV2Received", this, new object[] { hVer1.NetworkCode, id }, MethodInfo.GetCurrentMethod().Name);
                 e.Handled = true;
-                this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -297,12 +297,12 @@ namespace IsCommonTcp.Commands
             if (RunMode == RunType.Client)
             {
                 var serial = CommandHandlerBase.GetSerialNo(MethodInfo.GetCurrentMethod().Name);
-                this.Debug(6, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, BEGIN, MethodInfo.GetCurrentMethod().Name);
                 var id = (int)(System.Int64)e.GetJsonValue()["id"];
                 var quizAnswerRights = IntToBoolean((int)(System.Int64)e.GetJsonValue()["q"]);
                 this.Talk("main", "SpeedQuizAnswerV2Received", this, new object[] { id, quizAnswerRights }, MethodInfo.GetCurrentMethod().Name);
                 e.Handled = true;
-                this.Debug(6, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
+                this.Debug(CommandLevel.Method, PREFIX, serial, END, MethodInfo.GetCurrentMethod().Name);
             }
         }
 

@@ -14,7 +14,7 @@ namespace IsCommonTcp.Commands
     {
         public InternalAttendanceCommandHandler(CommandManagerBase manager) : base(manager)
         {
-            Debug(9, "ATT_", 0, "BEGIN", "InternalAttendanceCommandHandler");
+            Debug(CommandLevel.Line, "ATT_", 0, "BEGIN", "InternalAttendanceCommandHandler");
         }
 
         /// <summary>
@@ -28,11 +28,11 @@ namespace IsCommonTcp.Commands
             if (RunType.Controller == RunMode)
             {
                 int sno = CommandHandlerBase.GetSerialNo("StudentLoginEx");
-                Debug(6, "ATT_", sno, "BEGIN", "StudentLoginEx");
+                Debug(CommandLevel.Method, "ATT_", sno, "BEGIN", "StudentLoginEx");
 
                 StudentLogin(sysUserId, userId, takeOver);
 
-                Debug(6, "ATT_", sno, "END", "StudentLoginEx");
+                Debug(CommandLevel.Method, "ATT_", sno, "END", "StudentLoginEx");
             }
         }
 
@@ -46,11 +46,11 @@ namespace IsCommonTcp.Commands
             if (RunType.Controller == RunMode)
             {
                 int sno = CommandHandlerBase.GetSerialNo("StudentManualLoginEx");
-                Debug(6, "ATT_", sno, "BEGIN", "StudentManualLoginEx");
+                Debug(CommandLevel.Method, "ATT_", sno, "BEGIN", "StudentManualLoginEx");
 
                 StudentManualLogin(user.SysUserId, user.UserId, user.User.FirstName, user.User.StudentNumber, user.AuthorizedEntries[0].GradeId, user.AuthorizedEntries[0].ClassId, takeOver);
 
-                Debug(6, "ATT_", sno, "END", "StudentManualLoginEx");
+                Debug(CommandLevel.Method, "ATT_", sno, "END", "StudentManualLoginEx");
             }
         }
 
@@ -63,11 +63,11 @@ namespace IsCommonTcp.Commands
             if (RunType.Controller == RunMode)
             {
                 int sno = CommandHandlerBase.GetSerialNo("StudentLogout");
-                Debug(6, "ATT_", sno, "BEGIN", "StudentLogout");
+                Debug(CommandLevel.Method, "ATT_", sno, "BEGIN", "StudentLogout");
 
                 StudentLogout();
 
-                Debug(6, "ATT_", sno, "END", "StudentLogout");
+                Debug(CommandLevel.Method, "ATT_", sno, "END", "StudentLogout");
             }
         }
 
@@ -82,7 +82,7 @@ namespace IsCommonTcp.Commands
             if (RunType.Controller == RunMode)
             {
                 int seqno = CommandHandlerBase.GetSerialNo("InternalStudentLoginCompleted");
-                Debug(6, "ATT_", seqno, "BEGIN", "InternalStudentLoginCompleted");
+                Debug(CommandLevel.Method, "ATT_", seqno, "BEGIN", "InternalStudentLoginCompleted");
 
                 var header = e.Header as CommandHeaderVer1;
                 if (header == null)
@@ -90,7 +90,7 @@ namespace IsCommonTcp.Commands
                     OnStudentLoginCompleted(new LoginEventArgs(-1, "command header is null"));
 
                     e.Handled = true;
-                    Error(1, "ATT_", seqno, "END", "InternalStudentLoginCompleted");
+                    Error((int)LogCommon.Error, "ATT_", seqno, "END", "InternalStudentLoginCompleted");
                     return;
                 }
 
@@ -117,7 +117,7 @@ namespace IsCommonTcp.Commands
 
                 OnStudentLoginCompleted(loginarg);
                 e.Handled = true;
-                Debug(6, "ATT_", seqno, "END", "InternalStudentLoginCompleted");
+                Debug(CommandLevel.Method, "ATT_", seqno, "END", "InternalStudentLoginCompleted");
             }
         }
     }

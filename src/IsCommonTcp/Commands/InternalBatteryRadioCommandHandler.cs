@@ -12,7 +12,7 @@ namespace IsCommonTcp.Commands
 
         public InternalBatteryRadioCommandHandler(CommandManagerBase manager) : base(manager)
         {
-            Debug(9, PREFIX, 0, "BEGIN", "InternalBatteryRadioCommandHandler");
+            Debug(CommandLevel.Line, PREFIX, 0, "BEGIN", "InternalBatteryRadioCommandHandler");
             Target = 0x08000000u;
         }
 
@@ -26,9 +26,9 @@ namespace IsCommonTcp.Commands
             if (RunType.Controller == RunMode)
             {
                 int sno = CommandHandlerBase.GetSerialNo("ChangeBatteryRadioInfo");
-                Debug(6, PREFIX, sno, "BEGIN", "ChangeBatteryRadioInfo");
+                Debug(CommandLevel.Method, PREFIX, sno, "BEGIN", "ChangeBatteryRadioInfo");
 
-                var header = CreateHeader1((CommandType)((int)RunMode | 4), CommandCode.GetValue("ChangeBatteryRadioInfo"), RunType.MCT, CommandDataType.Json, false);
+                var header = CreateHeader1(CommandType.Notify | (CommandType)RunMode, CommandCode.GetValue("ChangeBatteryRadioInfo"), RunType.MCT, CommandDataType.Json, false);
 
                 var dataitems = new List<KeyValuePair<string, object>>();
                 dataitems.Add(Command.KV("b", battery));
@@ -36,7 +36,7 @@ namespace IsCommonTcp.Commands
                 var command = new Command(this, header, dataitems.ToArray());
                 Send(command);
 
-                Debug(6, PREFIX, sno, "END", "ChangeBatteryRadioInfo");
+                Debug(CommandLevel.Method, PREFIX, sno, "END", "ChangeBatteryRadioInfo");
             }
         }
 
@@ -50,7 +50,7 @@ namespace IsCommonTcp.Commands
             if (RunType.Controller == RunMode || RunType.MCT == RunMode)
             {
                 int sno = CommandHandlerBase.GetSerialNo("ChangeBatteryRadioInfoProc");
-                Debug(6, PREFIX, sno, "BEGIN", "ChangeBatteryRadioInfoProc");
+                Debug(CommandLevel.Method, PREFIX, sno, "BEGIN", "ChangeBatteryRadioInfoProc");
 
                 var header= e.Header as CommandHeaderVer1;
                 if (header != null)
@@ -61,7 +61,7 @@ namespace IsCommonTcp.Commands
                     Talk("main", "ChangeBatteryRadioInfoReceived", this, new object[] { header.NetworkCode, battery, radio });
                 }
                 e.Handled = true;
-                Debug(6, PREFIX, sno, "END", "ChangeBatteryRadioInfoProc");
+                Debug(CommandLevel.Method, PREFIX, sno, "END", "ChangeBatteryRadioInfoProc");
             }
         }
     }

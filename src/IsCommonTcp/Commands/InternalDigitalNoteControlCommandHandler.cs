@@ -29,7 +29,7 @@ namespace IsCommonTcp.Commands
         //コンストラクタ
         public InternalDigitalNoteControlCommandHandler(CommandManagerBase manager) : base(manager)
         {
-            this.Debug(9, PREFIX, 0, "BEGIN", "InternalDigitalNoteControlCommandHandler");
+            this.Debug(CommandLevel.Line, PREFIX, 0, "BEGIN", "InternalDigitalNoteControlCommandHandler");
             this.Target = 0x03000000u;
         }
 

@@ -161,7 +161,7 @@ namespace IsCommonTcp.Commands
             {
                 var message = e.GetJsonValue()["v"] as string;
                 this.Talk("main", "ChangeStudentState", this, new object[] { StudentStateType.Lock, message }, "LockProc");
-                this.SendDefaultResponse(e, 1);
+                this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
                 e.Handled = true;
             }
             else if (RunType.Monitoring == this.RunMode)
@@ -183,7 +183,7 @@ namespace IsCommonTcp.Commands
             if (RunType.NetworkTablet == this.RunMode)
             {
                 this.Talk("main", "ChangeStudentState", this, new object[] { StudentStateType.Unlock, string.Empty }, "UnLockProc");
-                this.SendDefaultResponse(e, 1);
+                this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
                 e.Handled = true;
             }
             else if (RunType.Monitoring == this.RunMode)
@@ -205,7 +205,7 @@ namespace IsCommonTcp.Commands
             if (RunType.NetworkTablet == this.RunMode)
             {
                 this.Talk("main", "ChangeStudentState", this, new object[] { StudentStateType.WebLock, string.Empty }, "WebLockProc");
-                this.SendDefaultResponse(e, 1);
+                this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
                 e.Handled = true;
             }
             else if (RunType.Monitoring == this.RunMode)
@@ -227,7 +227,7 @@ namespace IsCommonTcp.Commands
             if (RunType.NetworkTablet == this.RunMode)
             {
                 this.Talk("main", "ChangeStudentState", this, new object[] { StudentStateType.WebUnlock, string.Empty }, "UnWebLockProc");
-                this.SendDefaultResponse(e, 1);
+                this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
                 e.Handled = true;
             }
             else if (RunType.Monitoring == this.RunMode)
@@ -249,7 +249,7 @@ namespace IsCommonTcp.Commands
             if (RunType.NetworkTablet == this.RunMode)
             {
                 this.Talk("main", "ChangeStudentState", this, new object[] { StudentStateType.PrinterLock, string.Empty }, "PrinterLockProc");
-                this.SendDefaultResponse(e, 1);
+                this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
                 e.Handled = true;
             }
             else if (RunType.Monitoring == this.RunMode)
@@ -271,7 +271,7 @@ namespace IsCommonTcp.Commands
             if (RunType.NetworkTablet == this.RunMode)
             {
                 this.Talk("main", "ChangeStudentState", this, new object[] { StudentStateType.PrinterUnlock, string.Empty }, "UnPrinterLockProc");
-                this.SendDefaultResponse(e, 1);
+                this.SendDefaultResponse(e, (short)CommandResponse.SUCCEEDED);
                 e.Handled = true;
             }
             else if (RunType.Monitoring == this.RunMode)

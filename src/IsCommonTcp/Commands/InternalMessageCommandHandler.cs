@@ -12,7 +12,7 @@ namespace IsCommonTcp.Commands
     {
         public InternalMessageCommandHandler(CommandManagerBase manager) : base(manager)
         {
-            Debug(9, "MSG_", 0, "BEGIN", "InternalDesktopCommandHandler");
+            Debug(CommandLevel.Line, "MSG_", 0, "BEGIN", "InternalDesktopCommandHandler");
         }
 
         /// <summary>
@@ -26,9 +26,9 @@ namespace IsCommonTcp.Commands
             if (RunType.MCT == RunMode)
             {
                 int sno = CommandHandlerBase.GetSerialNo("SendShortMessage");
-                Debug(6, "MSG_", sno, "BEGIN", "SendShortMessage");
+                Debug(CommandLevel.Method, "MSG_", sno, "BEGIN", "SendShortMessage");
 
-                var header = CreateHeader1((CommandType)((int)RunMode | 4), CommandCode.GetValue("SendShortMessage"), RunType.Controller, CommandDataType.Json, true);
+                var header = CreateHeader1(CommandType.Notify | (CommandType)RunMode, CommandCode.GetValue("SendShortMessage"), RunType.Controller, CommandDataType.Json, true);
                 header.AddUsers(CommandManager.Manager.GetAttendanceStudentNetCode(students));
  
                 var dataitems = new List<KeyValuePair<string, object>>();
@@ -38,7 +38,7 @@ namespace IsCommonTcp.Commands
                 var command = new Command(this, header, dataitems.ToArray());
                 Send(command);
 
-                Debug(6, "MSG_", sno, "END", "SendShortMessage");
+                Debug(CommandLevel.Method, "MSG_", sno, "END", "SendShortMessage");
             }
         }
 
@@ -52,7 +52,7 @@ namespace IsCommonTcp.Commands
             if (RunType.Controller == RunMode)
             {
                 int sno = CommandHandlerBase.GetSerialNo("SendShortMessageProc");
-                Debug(6, "MSG_", sno, "BEGIN", "SendShortMessageProc");
+                Debug(CommandLevel.Method, "MSG_", sno, "BEGIN", "SendShortMessageProc");
 
                 string message = e.GetJsonValue()["m"] as string;
                 string type = e.GetJsonValue()["t"] as string;
@@ -65,7 +65,7 @@ namespace IsCommonTcp.Commands
                 Talk("main", "ShortMessageReceived", this, new object[] { message, msgtype });
                 e.Handled = true;
 
-                Debug(6, "MSG_", sno, "END", "SendShortMessageProc");
+                Debug(CommandLevel.Method, "MSG_", sno, "END", "SendShortMessageProc");
             }
         }
     }
