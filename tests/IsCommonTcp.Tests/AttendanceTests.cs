@@ -11,7 +11,7 @@ using static IsCommonTcp.Tests.Classroom;
 namespace IsCommonTcp.Tests
 {
     /// <summary>
-    /// Jobs 6-9.
+    /// Attendance: a student logs in, by id or by hand, logs out or drops its connection; the teacher sees it.
     /// </summary>
     public class AttendanceTests
     {

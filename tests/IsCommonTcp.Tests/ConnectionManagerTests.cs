@@ -12,7 +12,7 @@ using static IsCommonTcp.Tests.Classroom;
 namespace IsCommonTcp.Tests
 {
     /// <summary>
-    /// Jobs 10-13.
+    /// Connection manager: group, student and course information to the students, and StartupConnectionManager.
     /// </summary>
     public class ConnectionManagerTests
     {

@@ -10,7 +10,7 @@ using static IsCommonTcp.Tests.Classroom;
 namespace IsCommonTcp.Tests
 {
     /// <summary>
-    /// Jobs 1-3 and the live check.
+    /// Connect, a lost and recovered connection, Close, and the live check.
     /// </summary>
     public class ConnectionTests
     {

@@ -12,7 +12,7 @@ using static IsCommonTcp.Tests.Classroom;
 namespace IsCommonTcp.Tests
 {
     /// <summary>
-    /// Jobs 4 and 5.
+    /// The course: StartClasswork and CloseClasswork.
     /// </summary>
     public class CourseTests
     {

@@ -8,7 +8,7 @@ using static IsCommonTcp.Tests.Classroom;
 namespace IsCommonTcp.Tests
 {
     /// <summary>
-    /// Jobs 22-24.
+    /// The teacher's desktop, images, and the students' thumbnails.
     /// </summary>
     public class DesktopTests
     {

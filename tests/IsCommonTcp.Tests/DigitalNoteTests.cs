@@ -13,7 +13,7 @@ using static IsCommonTcp.Tests.Classroom;
 namespace IsCommonTcp.Tests
 {
     /// <summary>
-    /// Jobs 25-30.
+    /// The digital note: control, presentation, shared page, comparison and groupwork.
     /// </summary>
     public class DigitalNoteTests
     {
@@ -107,7 +107,7 @@ namespace IsCommonTcp.Tests
         }
 
         /// <summary>
-        /// Job 30: the WPF senders cannot run here; the commands that they build are received.
+        /// The WPF senders cannot run here; the commands that they build are received.
         /// </summary>
         [Fact]
         public void PagesThatTheWpfSendersBuildAreReceived()

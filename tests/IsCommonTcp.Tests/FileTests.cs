@@ -13,7 +13,7 @@ using static IsCommonTcp.Tests.Classroom;
 namespace IsCommonTcp.Tests
 {
     /// <summary>
-    /// Jobs 31-36.
+    /// Files: transfer and recovery, managed files, digital notes, distribution histories, note saving.
     /// </summary>
     public class FileTests
     {

@@ -9,12 +9,12 @@ using static IsCommonTcp.Tests.Classroom;
 namespace IsCommonTcp.Tests
 {
     /// <summary>
-    /// Jobs 14-18.
+    /// Management: the locks, power control, and battery and radio information.
     /// </summary>
     public class ManagementTests
     {
         /// <summary>
-        /// Jobs 14, 15 and 16: the lock on, then off, and the student's answers.
+        /// Each lock on, then off, and the student's answers.
         /// </summary>
         [Theory]
         [InlineData(StudentStateType.Lock, StudentStateType.Unlock)]

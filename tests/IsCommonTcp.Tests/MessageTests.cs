@@ -10,7 +10,7 @@ using static IsCommonTcp.Tests.Classroom;
 namespace IsCommonTcp.Tests
 {
     /// <summary>
-    /// Jobs 19-21.
+    /// Messages, applications and the speed quiz.
     /// </summary>
     public class MessageTests
     {

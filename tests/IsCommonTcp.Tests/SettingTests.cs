@@ -11,7 +11,7 @@ using static IsCommonTcp.Tests.Classroom;
 namespace IsCommonTcp.Tests
 {
     /// <summary>
-    /// Job 37.
+    /// The network settings file (TcpSetting).
     /// </summary>
     public class SettingTests
     {
