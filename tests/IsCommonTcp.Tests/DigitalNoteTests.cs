@@ -42,6 +42,8 @@ namespace IsCommonTcp.Tests
                 Assert.Equal(1, (int)presenter["NetCode"]);
                 Assert.Equal(101, (long)presenter["User"]["SysUserId"]);
                 Assert.Equal("Hana Sato", (string)presenter["User"]["FirstName"]);
+                teacher.Run((n, a) => n.Handler.PreStartPresentation(null, n.Students));
+                Assert.Equal(0, (long)Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_PRESTART_PRESENTATION)["Value1"]["User"]["SysUserId"]);
                 teacher.Run((n, a) => n.Handler.StartPresentation(n.Students));
                 Event(student, "recv", "TcpDefaultEventArgs", TCPCMD.CMD_START_PRESENTATION);
                 teacher.Run((n, a) => n.Handler.StopPresentation(new[] { n.Students[0] }));

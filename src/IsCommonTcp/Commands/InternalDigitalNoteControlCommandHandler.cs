@@ -70,7 +70,7 @@ namespace IsCommonTcp.Commands
                 //解説対象の生徒
                 header.AddUsers(CommandManager.Manager.GetAttendanceStudentNetCode(students));
                 var values = new List<KeyValuePair<string, Object>> {
-                    Command.KV("n", user.NetCode),
+                    Command.KV("n", user?.NetCode ?? 0),
                 };
                 if (user != null && user.User != null)
                 {
