@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -57,6 +58,10 @@ namespace IsCommonTcp.Tests
                 Assert.Single(typeof(TCPCMD).GetFields(), field => TCPCMD.CMD_COURSE_INFO.Equals(field.GetValue(null)));
                 Assert.Equal(new[] { 1, 2, 3, 4 }, new[] { (int)course["GradeId"], (int)course["ClassId"], (int)course["SubjectId"], (int)course["PeriodId"] });
                 Assert.Equal(new DateTime(2026, 12, 10, 9, 30, 0), (DateTime)course["CourseDate"]);
+                teacher.Run((n, a) => CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US"));
+                student.Run((n, a) => CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE"));
+                teacher.Run((n, a) => n.Handler.SendCourseInfo(new CourseInfo { CourseDate = new DateTime(2026, 12, 25, 9, 30, 0) }, n.Students));
+                Assert.Equal(new DateTime(2026, 12, 25, 9, 30, 0), (DateTime)Event(student, "recv", "TcpCourseChangedEventArgs", TCPCMD.CMD_COURSE_INFO)["Course"]["CourseDate"]);
             }
         }
 

@@ -148,7 +148,7 @@ namespace IsCommonTcp.Commands
                 school.ClassId = course.ClassId;
                 school.SubjectId = course.SubjectId;
                 school.PeriodId = course.PeriodId;
-                school.CourseDate = course.CourseDate.ToString();
+                school.CourseDate = course.CourseDate.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 var c = new Command(this, header, school);
                 this.Send(c);
 
@@ -226,7 +226,7 @@ namespace IsCommonTcp.Commands
                     course.ClassId = school.ClassId;
                     course.SubjectId = school.SubjectId;
                     course.PeriodId = school.PeriodId;
-                    course.CourseDate = System.DateTime.Parse(school.CourseDate);
+                    course.CourseDate = System.DateTime.Parse(school.CourseDate, System.Globalization.CultureInfo.InvariantCulture);
 
                     this.Talk("main", "SendCourseInfoReceived", this, new object[] { course }, "SendCourseInfoProc");
                 }
