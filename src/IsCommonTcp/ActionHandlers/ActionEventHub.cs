@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Collections.Concurrent;
+using System.Runtime.CompilerServices;
 
 using DalneVex.TCAT;
 using DalneVex.TCAT.Message;
@@ -12,6 +13,7 @@ namespace IsCommonTcp.ActionHandlers
 		//Singleton
 		private static ActionEventHub m_hub = null;
 		public static ActionEventHub Hub {
+			[MethodImpl( MethodImplOptions.Synchronized )]
 			get {
 				if( m_hub == null ) {
 					m_hub = new ActionEventHub();

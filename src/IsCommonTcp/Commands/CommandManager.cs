@@ -36,6 +36,7 @@ namespace IsCommonTcp.Commands
 
         public static CommandManager Manager
         {
+            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
                 if (m_manager == null)

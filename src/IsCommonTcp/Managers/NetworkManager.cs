@@ -23,6 +23,7 @@ namespace IsCommonTcp.Managers
 		/// </summary>
 		public static NetworkManager Manager
 		{
+			[MethodImpl(MethodImplOptions.Synchronized)]
 			get
 			{
 				if (null == m_manager)
