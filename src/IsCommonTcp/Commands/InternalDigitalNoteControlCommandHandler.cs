@@ -287,7 +287,7 @@ namespace IsCommonTcp.Commands
                                 }
                                 catch (Exception)
                                 {
-                                    //Ignore
+                                    this.Error((int)LogCommon.Error, PREFIX, no, "END", "SendImage");
                                 }
                                 finally
                                 {
@@ -571,7 +571,7 @@ namespace IsCommonTcp.Commands
                                 }
                                 catch (Exception)
                                 {
-                                    //Ignore
+                                    this.Error((int)LogCommon.Error, PREFIX, no, "END", "SendImage");
                                 }
                                 finally
                                 {
@@ -899,7 +899,7 @@ namespace IsCommonTcp.Commands
                                 }
                                 catch (Exception)
                                 {
-                                    //Ignore
+                                    this.Error((int)LogCommon.Error, PREFIX, no, "END", "SendImage");
                                 }
                                 finally
                                 {
@@ -1075,7 +1075,7 @@ namespace IsCommonTcp.Commands
                                 }
                                 catch (Exception)
                                 {
-                                    //Ignore
+                                    this.Error((int)LogCommon.Error, PREFIX, no, "END", "SendImage");
                                 }
                                 finally
                                 {
